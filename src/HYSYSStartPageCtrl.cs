@@ -211,8 +211,8 @@ namespace HYSYSStartPageCtrl
     /// </summary>
     public void MapFromValidXMLName(String strIn, out String strOut)
     {
-      string[] aMatches = { "&lt;", "&gt;", "&amp;", "&apos;", "&quot;" };
-      string[] aReplace = { "<", ">", "&", "'", "\"" };
+      string[] aMatches = { "&lt;", "&gt;", "&apos;", "&quot;", "&amp;" };
+      string[] aReplace = { "<", ">", "'", "\"", "&" };
 
       StringBuilder sb = new StringBuilder(strIn);
       for (int i = 0; i < aMatches.Length; i++) sb.Replace(aMatches[i], aReplace[i]);
@@ -282,11 +282,12 @@ namespace HYSYSStartPageCtrl
     void AddRSSFeed(String strTitle, String strFeedUri)
     {
       var feed = new RssFeed();
-      if (feed != null)
+      Uri feedUri;
+      // A feed whose text is not an absolute URI is skipped.
+      if (feed != null && Uri.TryCreate(strFeedUri, UriKind.Absolute, out feedUri))
       {
         feed.Title = strTitle;
-        // The text must form an absolute URI for this constructor to accept it.
-        feed.FeedUri = new Uri(strFeedUri);
+        feed.FeedUri = feedUri;
         m_StartPageCtrl.RssFeeds.Add(feed);
       }
     }
@@ -418,8 +419,10 @@ namespace HYSYSStartPageCtrl
 
             String strTag;
             MapFromValidXMLName(node["Tag"].InnerText, out strTag);
-            // A link with an empty tag, or with a ClickAction other than CallBack or
-            // OpenHyperLink, is still added but does nothing when clicked.
+            // A link with an empty tag, with a ClickAction other than CallBack or OpenHyperLink, or
+            // with an OpenHyperLink tag that is not an absolute URI, is still added but does nothing
+            // when clicked.
+            Uri linkUri;
             if (linkItem != null && strTag.Length > 0)
             {
               String strClickAction = node["ClickAction"].InnerText;
@@ -429,9 +432,9 @@ namespace HYSYSStartPageCtrl
                 linkItem.Tag = strTag;
                 linkItem.ClickAction = (link) => GetStartedCallBack(link.Tag as String);
               }
-              else if (strClickAction == "OpenHyperLink")
+              else if (strClickAction == "OpenHyperLink" && Uri.TryCreate(strTag, UriKind.Absolute, out linkUri))
               {
-                linkItem.Tag = new Uri(strTag);
+                linkItem.Tag = linkUri;
                 linkItem.ClickAction = (link) => OpenHyperLink(link.Tag as Uri);
               }
             }
