@@ -128,7 +128,7 @@ namespace HYSYSStartPageCtrl
     {
       set
       {
-        SetStartPageTitle((String)value);
+        SetStartPageTitle(value);
       }
     }
 
@@ -136,7 +136,7 @@ namespace HYSYSStartPageCtrl
     {
       set
       {
-        SetRSSFeeds((String)value);
+        SetRSSFeeds(value);
       }
     }
 
@@ -144,7 +144,7 @@ namespace HYSYSStartPageCtrl
     {
       set
       {
-        SetLinkGroupRecentCases((String)value);
+        SetLinkGroupRecentCases(value);
       }
     }
 
@@ -152,7 +152,7 @@ namespace HYSYSStartPageCtrl
     {
       set
       {
-        SetLinkGroupGetStarted((String)value);
+        SetLinkGroupGetStarted(value);
       }
     }
 
@@ -168,7 +168,7 @@ namespace HYSYSStartPageCtrl
     {
       set
       {
-        SetActiveDocFullPathName((String)value);
+        SetActiveDocFullPathName(value);
       }
     }
 
