@@ -80,10 +80,10 @@ namespace HYSYSStartPageCtrl
       this.ResumeLayout(false);
     }
 
-    //NOTE: This is COM Register function. It is called when the ccontrol is registered.
-    // The actual function name in this code peice can be any user defined name. The only 
+    //NOTE: This is COM Register function. It is called when the control is registered.
+    // The actual function name in this code piece can be any user defined name. The only 
     // constraint is to have the "ComRegisterFunction" attribute on it. Function must be 
-    // static and should accsept the full COM class registration name.
+    // static and should accept the full COM class registration name.
     [System.Runtime.InteropServices.ComRegisterFunctionAttribute]
     public static void RegisterClass(string key)
     {
@@ -94,7 +94,7 @@ namespace HYSYSStartPageCtrl
       // Open the CLSID\{guid} key for write access
       RegistryKey k = Registry.ClassesRoot.OpenSubKey(sb.ToString(), true);
 
-      // And create the 'Control' key - this allows it to show up in *  the ActiveX control container
+      // And create the 'Control' key - this allows it to show up in the ActiveX control container
       RegistryKey ctrl = k.CreateSubKey("Control");
       ctrl.Close();
 
@@ -103,10 +103,10 @@ namespace HYSYSStartPageCtrl
       k.Close();
     }
 
-    //NOTE: This is COM Unregister function. It is called when the ccontrol is unregistered.
-    // The actual function name in this code peice can be any user defined name. The only 
+    //NOTE: This is COM Unregister function. It is called when the control is unregistered.
+    // The actual function name in this code piece can be any user defined name. The only 
     // constraint is to have the "ComUnregisterFunction" attribute on it. Function must be 
-    // static and should accsept the full COM class registration name.
+    // static and should accept the full COM class registration name.
     [System.Runtime.InteropServices.ComUnregisterFunctionAttribute]
     public static void UnregisterClass(string key)
     {
@@ -117,7 +117,7 @@ namespace HYSYSStartPageCtrl
       // Open HKCR\CLSID\{guid} for write access
       RegistryKey k = Registry.ClassesRoot.OpenSubKey(sb.ToString(), true);
 
-      // Delete the 'Control' key, but don't throw an exception if   * it does not exist
+      // Delete the 'Control' key, but don't throw an exception if it does not exist
       k.DeleteSubKey("Control", false);
 
       // Finally close the main key
@@ -303,7 +303,7 @@ namespace HYSYSStartPageCtrl
 
       try
       {
-        // Validate existance of editable link group
+        // Validate existence of editable link group
         LinkGroup linkGroupRecentCases = m_StartPageCtrl.LinkGroups.ElementAt(0);
         if (linkGroupRecentCases == null)
         {
@@ -370,7 +370,7 @@ namespace HYSYSStartPageCtrl
 
       try
       {
-        // Validate existance of editable link group
+        // Validate existence of editable link group
         LinkGroup linkGroupGetStarted = m_StartPageCtrl.LinkGroups.ElementAt(1);
         if (linkGroupGetStarted == null)
         {
@@ -592,7 +592,7 @@ namespace HYSYSStartPageCtrl
 
     private void OpenHYSYSCaseFile(String strCaseId)
     {
-      // Sedn the messge back to the listner - need to convert to integer first
+      // Send the message back to the listener - need to convert to integer first
       int iCaseId;
       // The index is the Tag that was set from the RecentCases XML, not a position in the
       // displayed list.
